@@ -885,7 +885,7 @@ namespace GplWorkshop
 			{
 				try
 				{
-					if(Directory.Exists(gPLPath + @"\Tracks"))
+					if(Directory.Exists(gPLPath + @"\tracks"))
 					{
 						string LastTrack = GetLastTrack();
 
@@ -897,7 +897,7 @@ namespace GplWorkshop
 						ArrayList arrayStructure = new ArrayList();
 						
 						string[] StoredFolders;                                                     // Create an array for all the subfolders
-						StoredFolders = Directory.GetDirectories(gPLPath + @"\Tracks");             // Fill the array with GPL directories
+						StoredFolders = Directory.GetDirectories(gPLPath + @"\tracks");             // Fill the array with GPL directories
 
 						foreach(string folder in StoredFolders)                                     // Loop for file contents
 						{						
@@ -1017,11 +1017,11 @@ namespace GplWorkshop
 					{		
 						if(File.Exists(currentSkiesPath + @"\gplwsky.bmp"))                      // Check for Image
 						{
-							picCurrentSky.Image = System.Drawing.Image.FromFile(currentSkiesPath + @"\gplwsky.bmp");
+							picCurrentSky.Image = System.Drawing.Image.FromFile(Path.GetFullPath(currentSkiesPath + @"\gplwsky.bmp"));
 						}
 						else if(File.Exists(currentSkiesPath + @"\gplwsky.jpg"))                 // Check for Image
 						{
-							picCurrentSky.Image = System.Drawing.Image.FromFile(currentSkiesPath + @"\gplwsky.jpg");
+							picCurrentSky.Image = System.Drawing.Image.FromFile(Path.GetFullPath(currentSkiesPath + @"\gplwsky.jpg"));
 						}
 						else
 						{
@@ -1372,7 +1372,7 @@ namespace GplWorkshop
 
 				// The trailing separator keeps a sibling folder from passing as a prefix.
 				// "C:\GPL\tracks\monza2\x" does not start with "C:\GPL\tracks\monza\".
-				string basePath = Path.GetFullPath(baseFolder).TrimEnd('\\', '/') + @"\";
+				string basePath = Path.GetFullPath(baseFolder).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
 				string fullPath = Path.GetFullPath(basePath + fileName);
 				// The match ignores case, as Windows paths do.
 				return fullPath.StartsWith(basePath, StringComparison.OrdinalIgnoreCase);
@@ -1476,7 +1476,7 @@ namespace GplWorkshop
 						
 						if(File.Exists(AvailableSkiesPath))                                                  // Check if image exists
 						{
-							this.picSelectedSky.Image = System.Drawing.Image.FromFile(AvailableSkiesPath);  // Load available image into preview
+							this.picSelectedSky.Image = System.Drawing.Image.FromFile(Path.GetFullPath(AvailableSkiesPath));  // Load available image into preview
 						}
 					}
 				}
