@@ -21,10 +21,10 @@ namespace GplWorkshop
             try
             {
                 // CreateSubKey makes the branch if absent, so deleting from a missing branch still
-                // returns true.
+                // returns true. The name is upper-cased, as Read and Write store it.
                 RegistryKey rk = registryKey.CreateSubKey(subKey);
                 if (rk != null)
-                    rk.DeleteValue(KeyName);
+                    rk.DeleteValue(KeyName.ToUpper());
                 return true;
             }
             catch (Exception)
