@@ -21,6 +21,7 @@ namespace GplWorkshop.Tests
 		readonly string root = Path.Combine(Path.GetTempPath(), "skytest" + Guid.NewGuid().ToString("N"));
 		readonly string gpl, skies, monza;
 		readonly Registry settings = new Registry();
+		readonly StoredSettings stored = new StoredSettings();
 		frmGPLSkyM form;
 
 		public FormTests()
@@ -35,7 +36,6 @@ namespace GplWorkshop.Tests
 			WriteSky("Dusk", ImageFormat.Jpeg, "file1 = sky.mip\nfile2 = horizon.mip");
 			WriteSky("Dawn", ImageFormat.Bmp, "file1 = sky.mip\nfile2 = horizon.mip");
 
-			settings.DeleteSubKeyTree();
 			settings.Write("GPLPath", gpl);
 			settings.Write("LastFolder", skies);
 			settings.Write("LastTrack", "monza");
@@ -43,7 +43,7 @@ namespace GplWorkshop.Tests
 
 		public void Dispose()
 		{
-			settings.DeleteSubKeyTree();
+			stored.Dispose();
 			Directory.Delete(root, true);
 		}
 

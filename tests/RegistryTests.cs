@@ -1,3 +1,6 @@
+using System;
+using System.Collections;
+using Microsoft.Win32;
 using Xunit;
 
 // The form tests and this one share the same settings branch, so no two tests run at once.
@@ -11,8 +14,7 @@ namespace GplWorkshop.Tests
 		public void StoresReadsAndDeletesValuesByNameInAnyCase()
 		{
 			Registry settings = new Registry();
-			settings.DeleteSubKeyTree();
-			try
+			using(new StoredSettings())
 			{
 				Assert.Null(settings.Read("LastTrack"));
 
@@ -31,10 +33,32 @@ namespace GplWorkshop.Tests
 				Assert.Equal(0, settings.ValueCount());
 				Assert.True(settings.DeleteSubKeyTree());
 			}
-			finally
-			{
-				settings.DeleteSubKeyTree();
-			}
+		}
+	}
+
+	/// <summary>
+	/// The tests share the program's settings branch: this empties it for a test and puts back
+	/// the values stored before.
+	/// </summary>
+	class StoredSettings : IDisposable
+	{
+		readonly Registry settings = new Registry();
+		readonly Hashtable values = new Hashtable();
+
+		public StoredSettings()
+		{
+			RegistryKey key = settings.registryKey.OpenSubKey(settings.subKey);
+			if(key != null)
+				foreach(string name in key.GetValueNames())
+					values[name] = key.GetValue(name);
+			settings.DeleteSubKeyTree();
+		}
+
+		public void Dispose()
+		{
+			settings.DeleteSubKeyTree();
+			foreach(DictionaryEntry value in values)
+				settings.Write((string)value.Key, value.Value);
 		}
 	}
 }
