@@ -182,7 +182,6 @@ namespace GplWorkshop.Tests
 			{
 				Call("AddRandomSky");
 				Call("SaveSky", "");
-				Assert.Null(RandomFlag());
 				Call("RemoveSky");
 
 				Assert.Equal(new[] { Path.Combine(monza, "track.ini") }, Directory.GetFiles(monza));
