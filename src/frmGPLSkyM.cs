@@ -341,7 +341,8 @@ namespace GplWorkshop
 			
 			/// <summary>
 			/// Picks one FolderName entry from sky.gplw at random and saves it to the selected
-			/// track. The array is sized from the number of entries in cboSkies.
+			/// track. The array is sized from the number of entries in cboSkies, so FolderName
+			/// entries past that count, such as one with no description after it, are not taken.
 			/// </summary>
 			private void AddRandomSky()
 			{
@@ -372,7 +373,7 @@ namespace GplWorkshop
 									{
 										storeArrayIndex++;                                      // Move past the =
 
-										if(skyLine.Length > storeArrayIndex)                    // Check the index for a character
+										if(skyLine.Length > storeArrayIndex && ArrayIndex < StoredFolders.Length)  // Check the index for a character and room in the array
 										{										
 											StoredFolders[ArrayIndex++] = @"\" + (skyLine.Substring(storeArrayIndex)).Trim() + @"\"; 
 										}
@@ -1015,6 +1016,14 @@ namespace GplWorkshop
 
 					if(File.Exists(currentSkiesPath + @"\currentsky.gplw"))                      // Check for currentsky.gplw
 					{		
+						// The previous preview is released first. Image.FromFile keeps its file
+						// locked while the image is alive.
+						if (picCurrentSky.Image != null)
+						{
+							picCurrentSky.Image.Dispose();
+							picCurrentSky.Image = null;
+						}
+
 						if(File.Exists(currentSkiesPath + @"\gplwsky.bmp"))                      // Check for Image
 						{
 							picCurrentSky.Image = System.Drawing.Image.FromFile(Path.GetFullPath(currentSkiesPath + @"\gplwsky.bmp"));
@@ -1469,13 +1478,19 @@ namespace GplWorkshop
 			{
 				try
 				{				
-					if(cboSkies.SelectedValue.ToString() != string.Empty)                                    // Check for empty value
+					if(cboSkies.SelectedValue != null && cboSkies.SelectedValue.ToString() != string.Empty)  // Check for empty value
 					{
 						string AvailableSkiesPath = "";
 						AvailableSkiesPath = lblSkiesPath.Text + cboSkies.SelectedValue.ToString() + "gplwsky.jpg"; // Get path to selected skies image
 						
 						if(File.Exists(AvailableSkiesPath))                                                  // Check if image exists
 						{
+							if (picSelectedSky.Image != null)                                                // Release the previous image and its file
+							{
+								picSelectedSky.Image.Dispose();
+								picSelectedSky.Image = null;
+							}
+
 							this.picSelectedSky.Image = System.Drawing.Image.FromFile(Path.GetFullPath(AvailableSkiesPath));  // Load available image into preview
 						}
 					}

@@ -162,6 +162,9 @@ namespace GplWorkshop.Tests
 		[Fact]
 		public void RandomInstallsASkyOfTheListWithoutPreview()
 		{
+			// A FolderName with no description after it is not listed, and not picked.
+			File.AppendAllText(Path.Combine(skies, "sky.gplw"), "\nFolderName = Noon");
+
 			WithForm(() =>
 			{
 				Call("AddRandomSky");
@@ -172,6 +175,30 @@ namespace GplWorkshop.Tests
 				Assert.Equal("True", RandomFlag());
 				Assert.Equal("Random", Control<Label>("lblCSkyDescription").Text);
 				Assert.NotNull(Control<PictureBox>("picCurrentSky").Image);
+			});
+		}
+
+		[Fact]
+		public void ChoosingATrackShowsItsInstalledSkyAndReleasesTheLastPreview()
+		{
+			foreach(string track in new[] { "kyalami", "monza" })
+			{
+				WriteFile(Path.Combine(gpl, "tracks", track, "currentsky.gplw"), "Description = Old " + track + "\n[files]");
+				using(Bitmap preview = new Bitmap(64, 32))
+					preview.Save(Path.Combine(gpl, "tracks", track, "gplwsky.bmp"), ImageFormat.Bmp);
+			}
+
+			WithForm(() =>
+			{
+				Image monzaPreview = Control<PictureBox>("picCurrentSky").Image;
+				Control<ComboBox>("cboTrack").SelectedValue = "kyalami";
+
+				Assert.Equal("Old kyalami", Control<Label>("lblCSkyDescription").Text);
+				Assert.Equal(new Size(64, 32), Control<PictureBox>("picCurrentSky").Image.Size);
+				Assert.True(Control<Button>("btnRemove").Enabled);
+				Assert.Equal("kyalami", settings.Read("LastTrack"));
+				// The last preview is disposed, so its file is not kept locked.
+				Assert.Throws<ArgumentException>(() => monzaPreview.Width);
 			});
 		}
 
