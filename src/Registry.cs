@@ -22,9 +22,9 @@ namespace GplWorkshop
             {
                 // CreateSubKey makes the branch if absent, so deleting from a missing branch still
                 // returns true. The name is upper-cased, as Read and Write store it.
-                RegistryKey rk = registryKey.CreateSubKey(subKey);
-                if (rk != null)
-                    rk.DeleteValue(KeyName.ToUpper());
+                using (RegistryKey rk = registryKey.CreateSubKey(subKey))
+                    if (rk != null)
+                        rk.DeleteValue(KeyName.ToUpper());
                 return true;
             }
             catch (Exception)
@@ -37,10 +37,10 @@ namespace GplWorkshop
         {
             try
             {
-                RegistryKey rk = registryKey.OpenSubKey(subKey);
-                // Only deletes when the branch exists, so a missing branch counts as success.
-                if (rk != null)
-                    registryKey.DeleteSubKeyTree(subKey);
+                using (RegistryKey rk = registryKey.OpenSubKey(subKey))
+                    // Only deletes when the branch exists, so a missing branch counts as success.
+                    if (rk != null)
+                        registryKey.DeleteSubKeyTree(subKey);
                 return true;
             }
             catch (Exception)
@@ -63,14 +63,18 @@ namespace GplWorkshop
             {
                 return null;
             }
+            finally
+            {
+                rk.Close();
+            }
         }
 
         public int SubKeyCount()
         {
             try
             {
-                RegistryKey rk = registryKey.OpenSubKey(subKey);
-                if (rk != null) return rk.SubKeyCount;
+                using (RegistryKey rk = registryKey.OpenSubKey(subKey))
+                    if (rk != null) return rk.SubKeyCount;
                 return 0;
             }
             catch (Exception)
@@ -83,8 +87,8 @@ namespace GplWorkshop
         {
             try
             {
-                RegistryKey rk = registryKey.OpenSubKey(subKey);
-                if (rk != null) return rk.ValueCount;
+                using (RegistryKey rk = registryKey.OpenSubKey(subKey))
+                    if (rk != null) return rk.ValueCount;
                 return 0;
             }
             catch (Exception)
@@ -97,9 +101,9 @@ namespace GplWorkshop
         {
             try
             {
-                RegistryKey rk = registryKey.CreateSubKey(subKey);
-                // SetValue infers the registry type from the runtime type of Value.
-                rk.SetValue(KeyName.ToUpper(), Value);
+                using (RegistryKey rk = registryKey.CreateSubKey(subKey))
+                    // SetValue infers the registry type from the runtime type of Value.
+                    rk.SetValue(KeyName.ToUpper(), Value);
                 return true;
             }
             catch (Exception)
