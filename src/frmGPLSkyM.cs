@@ -354,7 +354,7 @@ namespace GplWorkshop
 						int ArrayIndex = 0;                                                       // Create a variable for storing the array index
 
 						string skyLine = string.Empty;                                            // Create a variable for storing the line values
-						int storeArrayIndex;                                                      // Create a variable for the number in the array position
+						int valuePos;                                                             // Create a variable for the number in the array position
 						string CheckCase = string.Empty;                                          // Create a variable to check the case of the line
 
 						using(StreamReader skyStream = new StreamReader(lblSkiesPath.Text + @"\sky.gplw"))
@@ -367,15 +367,15 @@ namespace GplWorkshop
 
 								if(CheckCase.StartsWith("foldername"))                          // Check for FolderName
 								{
-									storeArrayIndex = skyLine.IndexOf("=");                     // Create a variable for the array position
+									valuePos = skyLine.IndexOf("=");                            // Create a variable for the array position
 
-									if(storeArrayIndex != -1)                                   // Check for word
+									if(valuePos != -1)                                          // Check for word
 									{
-										storeArrayIndex++;                                      // Move past the =
+										valuePos++;                                             // Move past the =
 
-										if(skyLine.Length > storeArrayIndex && ArrayIndex < StoredFolders.Length)  // Check the index for a character and room in the array
+										if(skyLine.Length > valuePos && ArrayIndex < StoredFolders.Length)  // Check the index for a character and room in the array
 										{										
-											StoredFolders[ArrayIndex++] = @"\" + (skyLine.Substring(storeArrayIndex)).Trim() + @"\"; 
+											StoredFolders[ArrayIndex++] = @"\" + (skyLine.Substring(valuePos)).Trim() + @"\"; 
 										}
 									}
 								}	
