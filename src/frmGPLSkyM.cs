@@ -1480,8 +1480,7 @@ namespace GplWorkshop
 				{				
 					if(cboSkies.SelectedValue != null && cboSkies.SelectedValue.ToString() != string.Empty)  // Check for empty value
 					{
-						string AvailableSkiesPath = "";
-						AvailableSkiesPath = lblSkiesPath.Text + cboSkies.SelectedValue.ToString() + "gplwsky.jpg"; // Get path to selected skies image
+						string AvailableSkiesPath = lblSkiesPath.Text + cboSkies.SelectedValue.ToString() + "gplwsky.jpg"; // Get path to selected skies image
 						
 						if(File.Exists(AvailableSkiesPath))                                                  // Check if image exists
 						{
